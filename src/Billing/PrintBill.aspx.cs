@@ -1626,4 +1626,152 @@ public partial class Billing_PrintBill : System.Web.UI.Page
             _genFun.AddToLogFile("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
         }
     }
+
+    private string GetGender(string sex)
+    {
+        switch (Convert.ToString(sex).Trim().ToUpper())
+        {
+            case "M": return "Male";
+            case "F": return "Female";
+            default: return sex;
+        }
+    }
+
+    protected void btPrint_ServerClick(object sender, EventArgs e)
+    {
+        PrintBill(hfbmcslno.Value, false);
+    }
+
+    private void PrintRefundBalnceItem(string bmcslno, string rfcslno)
+    {
+        try
+        {
+            DataTable dt = new BillingBLL().GetRefundBalanceDetails(bmcslno, rfcslno);
+            if (dt.Rows.Count > 0)
+            {
+                DataRow row = dt.Rows[0];
+                string htmlTemplate = ReadTemplate("RefundBalance.htm", "")
+                    .Replace("[Patient Id]", row["PT_NO"].ToString())
+                    .Replace("[PatientName]", PatientName(row))
+                    .Replace("[Bill No]", row["BMC_billnoprefix"].ToString() + row["BM_NO"])
+                    .Replace("[Refund No]", row["RF_NO"].ToString())
+                    .Replace("[Refund Date]", row["RFD_DATEI"].ToString())
+                    .Replace("[Refund Amount]", FormatCell(dt.Compute("SUM(refundamt)", "")));
+                WritePdf(FillPrintTable(htmlTemplate, dt, "refundqty", "refundamt", "balanceqty", "balanceamt"), "RefundBalance_");
+            }
+        }
+        catch (Exception ex)
+        {
+            _genFun.AddToLogFile("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
+        }
+    }
+
+    private void PrintPettyCash(string pccSlno)
+    {
+        try
+        {
+            DataTable dt = new PettyCashBLL().GetPettyCash(pccSlno);
+            if (dt.Rows.Count > 0)
+            {
+                DataRow row = dt.Rows[0];
+                DataTable currencydt = new OPBillBLL().GetCurrencyAsDt();
+                string currency = currencydt.Rows.Count > 0 ? currencydt.Rows[0]["CURRANCY"] + "" : "";
+                string coinnotation = currencydt.Rows.Count > 0 ? currencydt.Rows[0]["COINNOTATION"] + "" : "";
+                string htmlTemplate = ReadTemplate("PettyCash.htm", row["MH_CODE"].ToString())
+                    .Replace("[Voucher No]", row["PCC_NO"].ToString())
+                    .Replace("[Voucher Date]", row["PCD_DATEI"].ToString())
+                    .Replace("[Paid To]", row["PCC_PAIDTO"].ToString())
+                    .Replace("[Account Head]", row["PCC_ACCHEAD"].ToString())
+                    .Replace("[Amount]", FormatCell(row["PCN_AMOUNT"]))
+                    .Replace("[rupees]", _genFun.NumberToWords(Convert.ToDecimal(row["PCN_AMOUNT"]), Convert.ToInt32(decimalCount), currency, coinnotation, ""))
+                    .Replace("[Narration]", row["PCC_NARRATION"].ToString())
+                    .Replace("[User]", row["USC_NAME"].ToString());
+                WritePdf(htmlTemplate, "PettyCash_");
+            }
+        }
+        catch (Exception ex)
+        {
+            _genFun.AddToLogFile("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
+        }
+    }
+
+    private void LoadInvestigationDetails(string ptNo, string mhCode, DateTime orderDate, string type, string consltDr)
+    {
+        try
+        {
+            DataTable dt = new InvestigationBLL().GetInvestigationOrders(ptNo, mhCode, orderDate, type, consltDr);
+            if (dt.Rows.Count > 0)
+            {
+                DataRow row = dt.Rows[0];
+                string htmlTemplate = ReadTemplate("InvestigationOrders.htm", mhCode)
+                    .Replace("[Patient Id]", ptNo)
+                    .Replace("[PatientName]", PatientName(row))
+                    .Replace("[Age]", row["PTN_YEARAGE"] + " Y / " + GetGender(Convert.ToString(row["PTC_SEX"])))
+                    .Replace("[Order Date]", orderDate.ToString("dd/MM/yyyy"))
+                    .Replace("[doctor]", Strings.StrConv(row["DOC_NAME"].ToString(), VbStrConv.ProperCase, 0));
+                WritePdf(FillPrintTable(htmlTemplate, dt), "InvestigationOrders_");
+            }
+        }
+        catch (Exception ex)
+        {
+            _genFun.AddToLogFile("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
+        }
+    }
+
+    private string PatientName(DataRow row)
+    {
+        return Strings.StrConv(row["SAC_ALIAS"].ToString().Replace(".", "") + ". " + row["PTC_NAME"], VbStrConv.ProperCase, 0);
+    }
+
+    /// <summary>A template of Html/, read as PrintBill reads its own, under the heading of hospital mhCode ("" for the session's).</summary>
+    private string ReadTemplate(string fileName, string mhCode)
+    {
+        StreamReader reader = new FileInfo(Server.MapPath("~") + "\\Html\\" + fileName).OpenText();
+        string htmlTemplate = Server.HtmlDecode(reader.ReadToEnd());
+        reader.Close();
+        _genFun.HospitalInformation(ref htmlTemplate, mhCode);
+        return htmlTemplate;
+    }
+
+    private string FormatCell(object value)
+    {
+        return value is decimal || value is double ? Strings.FormatNumber(value, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) : HttpUtility.HtmlEncode(Convert.ToString(value));
+    }
+
+    /// <summary>Puts in place of [item List] the template's print table of that name, a row for each row of dt: a field's Id
+    /// names its column ("Sl#" the row's number); the footer sums the columns totalColumns names.</summary>
+    private string FillPrintTable(string htmlTemplate, DataTable dt, params string[] totalColumns)
+    {
+        PrintTable prt = _genFun.GetPrintTable(htmlTemplate).GetPrintTable("[item List]");
+        var fields = prt.Fields.Where(f => f.Visible).ToList();
+        var output = new StringBuilder("<table cellspacing='0' cellpadding='2' style='" + prt.TableStyle + "'><thead><tr style='" + prt.HeaderRowStyle + "'>");
+        fields.ForEach(f => output.Append("<th style='" + f.HeaderStyle + prt.HeaderDefaultCellStyle + "'>" + f.Title + "</th>"));
+        output.Append("</tr></thead><tbody>");
+        for (int i = 0; i < dt.Rows.Count; i++)
+        {
+            output.Append("<tr style='" + prt.ItemRowStyle + "'>");
+            fields.ForEach(f => output.Append("<td style='" + f.ItemStyle + prt.ItemDefaultCellStyle + "'>" + (f.Id == "Sl#" ? (i + 1).ToString() : FormatCell(dt.Rows[i][f.Id])) + "</td>"));
+            output.Append("</tr>");
+        }
+        if (totalColumns.Length > 0)
+        {
+            output.Append("<tr style='" + prt.FooterRowStyle + "'>");
+            fields.ForEach(f => output.Append("<td style='" + f.FooterStyle + prt.FooterDefaultCellStyle + "'>" + (totalColumns.Contains(f.Id) ? FormatCell(dt.Compute("SUM(" + f.Id + ")", "")) : f == fields[0] ? "Total" : "") + "</td>"));
+            output.Append("</tr>");
+        }
+        return htmlTemplate.Replace("[item List]", output.Append("</tbody></table>").ToString());
+    }
+
+    private void WritePdf(string htmlTemplate, string filePrefix)
+    {
+        Cylaza.Mediware.PdfGenerator.PDFGenerator pdfGenerator = new Cylaza.Mediware.PdfGenerator.PDFGenerator();
+        pdfGenerator.SourceHtmlString = htmlTemplate;
+        Response.ContentType = "application/pdf";
+        Response.AddHeader("content-disposition", "inline;filename=" + filePrefix + DateTime.Now.ToString("dd_MM_yy_HH_mm_ss") + ".pdf");
+        Response.Write(pdfGenerator.GeneratePdfDocument(true));
+        if (pdfGenerator.ErrorString != "")
+        {
+            _genFun.AddToLogFile("Method Name : " + filePrefix + ", Exception Name: " + pdfGenerator.ErrorString, null, "", "");
+        }
+    }
 }
