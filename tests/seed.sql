@@ -23,7 +23,7 @@ INSERT INTO bill_detl (bm_slno, bmc_cnt, procedurecode, procedure, units, rate, 
   (2, 2, 'S002', 'Dressing', 2, 75, 0, 0, 150, '', NULL, 0),
   (3, 1, 'L003', 'Blood Sugar', 4, 100, 0, 0, 400, '', NULL, 0),
   (3, 2, 'L004', 'Urine Routine', 2, 150, 0, 0, 300, '', NULL, 0),
-  (3, 3, 'R001', 'Ultrasound Abdomen', 1, 500, 0, 0, 500, '', NULL, 0);
+  (3, 3, 'R001', 'Ultrasound', 1, 500, 0, 0, 500, '', NULL, 0);
 INSERT INTO bill_payment (bm_slno, cash) VALUES (1, 1550), (2, 450), (3, 1200);
 INSERT INTO refund VALUES (1, 1, 'H1', 'RF0001', '2026-12-04 12:00', 225, 0, 0, 0),
   (2, 3, 'H1', 'RF0002', '2026-12-05 12:00', 600, 0, 0, 0);
