@@ -1735,7 +1735,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
 
     private string FormatCell(object value)
     {
-        return value is decimal || value is double ? Strings.FormatNumber(value, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) : HttpUtility.HtmlEncode(Convert.ToString(value));
+        return value is decimal ? Strings.FormatNumber(value, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) : HttpUtility.HtmlEncode(Convert.ToString(value));
     }
 
     /// <summary>Puts in place of [item List] the template's print table of that name, a row for each row of dt: a field's Id
