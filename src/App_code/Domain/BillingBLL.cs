@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 
 namespace Cylaza.Mediware.CAS.Domain
@@ -33,8 +34,7 @@ WHERE b.bm_slno = @p0::int AND (@p1 = '' OR b.mh_code = @p1) ORDER BY d.bmc_cnt"
 
         public int GetPrintCount(string billSlno)
         {
-            DataTable dt = Db.Query("SELECT bmn_printcount FROM bill_mast WHERE bm_slno = @p0::int", billSlno);
-            return dt.Rows.Count > 0 ? (int)dt.Rows[0][0] : 0;
+            return Convert.ToInt32(Db.Scalar("SELECT bmn_printcount FROM bill_mast WHERE bm_slno = @p0::int", billSlno));
         }
 
         public void UpdateBillForPrint(string billSlno, int printCount)
@@ -44,8 +44,7 @@ WHERE b.bm_slno = @p0::int AND (@p1 = '' OR b.mh_code = @p1) ORDER BY d.bmc_cnt"
 
         public string GetOutlet(string ouCode)
         {
-            DataTable dt = Db.Query("SELECT ouc_desc FROM outlet WHERE ou_code = @p0", ouCode);
-            return dt.Rows.Count > 0 ? dt.Rows[0][0] + "" : "";
+            return Db.Scalar("SELECT ouc_desc FROM outlet WHERE ou_code = @p0", ouCode) + "";
         }
 
         /// <summary>What the hospital's refunds took back of one item of the bill.</summary>

@@ -38,5 +38,16 @@ namespace Cylaza.Mediware.CAS.Domain
                 return cmd.ExecuteNonQuery();
             }
         }
+
+        /// <summary>The first column of the first row; null when there is no row.</summary>
+        public static object Scalar(string sql, params object[] args)
+        {
+            using (var cmd = Command(sql, args))
+            using (cmd.Connection)
+            {
+                cmd.Connection.Open();
+                return cmd.ExecuteScalar();
+            }
+        }
     }
 }

@@ -59,8 +59,7 @@ namespace Cylaza.Mediware.CAS.Domain
     {
         public string GetPANCardDetails(string ptNo)
         {
-            DataTable dt = Db.Query("SELECT ptc_pancard FROM patient WHERE pt_no = @p0", ptNo);
-            return dt.Rows.Count > 0 ? dt.Rows[0][0] + "" : "";
+            return Db.Scalar("SELECT ptc_pancard FROM patient WHERE pt_no = @p0", ptNo) + "";
         }
     }
 }
