@@ -148,6 +148,17 @@ public class PrintBillTests
         Assert.Contains("VAT Registration Number 32ABCDE1234F1Z5", text);
         Assert.Contains("Cgst Total 0.00", text);
         Assert.Contains("Tax Amount 0.00", text);
+        Sql("UPDATE bill_detl SET bdn_taxsplit1 = 18, bdn_taxsplit2 = 18 WHERE bm_slno = 2");
+        string template = Path.Combine(Root, "src/Html/BillPage.htm"), html = File.ReadAllText(template);
+        try
+        {
+            File.WriteAllText(template, html.Replace(" Amt\" Visible=\"false\"", " Amt\" Visible=\"true\""));
+            Assert.Contains("Total 450.00 0.00 450.00 36.00 36.00", Print("ReqType=BL_PrintBill&Bill_SLNO=2"));
+        }
+        finally
+        {
+            File.WriteAllText(template, html);
+        }
         Sql("UPDATE multihospital SET mhc_gst = 'N' WHERE mh_code = 'H1'");
         text = Print("ReqType=BL_PrintBill&Bill_SLNO=2");
         Assert.DoesNotContain("VAT Registration Number", text);
@@ -162,6 +173,8 @@ public class PrintBillTests
         Assert.Contains("Bill No: OP/B0002", text);
         Assert.Contains("Printed by: Portal User", text);
         Assert.StartsWith("Authentication failed", Body("ReqType=BL_PrintBillAPI&Bill_SLNO=2&oucode=OU2&HoCode=H1&Session=" + Hmac("2OU1")));
+        Sql("INSERT INTO portal_settings VALUES ('H2', 'U2')");
+        Assert.StartsWith("Authentication failed", Body("ReqType=BL_PrintBillAPI&Bill_SLNO=2&oucode=OU2&HoCode=H2&Session=" + Hmac("2OU2")));
         Assert.Equal("1", Sql("SELECT bmn_printcount FROM bill_mast WHERE bm_slno = 2"));
     }
 
@@ -170,6 +183,7 @@ public class PrintBillTests
     {
         string log = Path.Combine(Root, "src/App_Data/Log/ErrorLog_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
         long before = File.Exists(log) ? new FileInfo(log).Length : 0;
+        Sql("UPDATE bill_mast SET mh_code = 'H2' WHERE bm_slno = 2");
         var response = _browser.GetAsync(Page + "?ReqType=BL_PrintBillAPI&Bill_SLNO=2&oucode=OU2&HoCode=H2&Session=" + Hmac("2OU2")).Result;
         Assert.Equal("text/html", response.Content.Headers.ContentType?.MediaType);
         Assert.Equal("0", Sql("SELECT bmn_printcount FROM bill_mast WHERE bm_slno = 2"));
@@ -212,6 +226,8 @@ public class PrintBillTests
         Assert.Contains("1 Blood Sugar 4.00 400.00 1.00 100.00 3.00 300.00",
             Print("ReqType=OP_PrintRefundDetlAPI&bmcslno=3&rfcslno=2&HoCode=H1&Session=" + Hmac("32")));
         Assert.StartsWith("Authentication failed", Body("ReqType=OP_PrintRefundDetlAPI&bmcslno=3&rfcslno=2&HoCode=H1&Session=" + Hmac("31")));
+        Sql("INSERT INTO portal_settings VALUES ('H2', 'U2')");
+        Assert.StartsWith("Authentication failed", Body("ReqType=OP_PrintRefundDetlAPI&bmcslno=3&rfcslno=2&HoCode=H2&Session=" + Hmac("32")));
     }
 
     [Fact]

@@ -72,8 +72,8 @@ public class GenFunction
     /// the fraction (to decimals places) in words before the coin notation, then closing ("" for "Only").</summary>
     public string NumberToWords(decimal amount, int decimals, string currency, string coinNotation, string closing)
     {
-        decimal whole = Math.Floor(Math.Abs(amount));
-        long fraction = (long)Math.Round((Math.Abs(amount) - whole) * (decimal)Math.Pow(10, decimals), MidpointRounding.AwayFromZero);
+        decimal value = Math.Round(Math.Abs(amount), decimals, MidpointRounding.AwayFromZero), whole = Math.Floor(value);
+        long fraction = (long)((value - whole) * (decimal)Math.Pow(10, decimals));
         string words = (currency + " " + Words((long)whole)).Trim();
         if (fraction > 0)
         {

@@ -1296,11 +1296,11 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                         }
                         else if (Strings.StrComp(s13, "CGSTAmt", CompareMethod.Binary) == 0)
                         {
-                            dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(0, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                            dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(cgstotamt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                         }
                         else if (Strings.StrComp(s13, "SGSTAmt", CompareMethod.Binary) == 0)
                         {
-                            dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(0, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                            dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(sgstotamt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                         }
                         else
                         {

@@ -84,7 +84,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                 }
                 else if (caseType == "BL_PrintBillAPI")
                 {
-                    if (_genFun.GetHMACSHA256(Request["Bill_SLNO"].ToString() + Request["oucode"].ToString(), "ElAPISession", true) == Request["Session"].ToString())
+                    if (_genFun.GetHMACSHA256(Request["Bill_SLNO"].ToString() + Request["oucode"].ToString(), "ElAPISession", true) == Request["Session"].ToString() && new BillingBLL().BL_BilledDetails(Request["Bill_SLNO"], Request["HoCode"]).Rows.Count > 0)
                     {
                         DataTable dt = new PortalUserBLL().GetPortalSettings(Request["HoCode"]);
                         if (dt != null && dt.Rows.Count > 0)
@@ -114,7 +114,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                 }
                 else if (caseType == "OP_PrintRefundDetlAPI")
                 {
-                    if (_genFun.GetHMACSHA256(Request["bmcslno"].ToString() + Request["rfcslno"].ToString(), "ElAPISession", true) == Request["Session"].ToString())
+                    if (_genFun.GetHMACSHA256(Request["bmcslno"].ToString() + Request["rfcslno"].ToString(), "ElAPISession", true) == Request["Session"].ToString() && new BillingBLL().BL_BilledDetails(Request["bmcslno"], Request["HoCode"]).Rows.Count > 0)
                     {
                         DataTable dt = new PortalUserBLL().GetPortalSettings(Request["HoCode"]);
                         if (dt != null && dt.Rows.Count > 0)
