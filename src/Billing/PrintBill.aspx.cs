@@ -63,7 +63,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
             decimal dedAmount, amtaftdisc, grossAmt, copayAmount, afterdisc;
             double totalamtAftDisc;
             string gstable;
-            string s2, s5, s7, s9, s10, s11, s12, s13;
+            string fieldId;
             fri = new FileInfo(fpath + "BillPage.htm");
             topaydr = fri.OpenText();
 
@@ -493,12 +493,12 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                 {
                     if (prtrow2.Visible == true)
                     {
-                        s2 = prtrow2.Id;
-                        if (Strings.StrComp(s2, "Gross", CompareMethod.Binary) == 0)
+                        fieldId = prtrow2.Id;
+                        if (Strings.StrComp(fieldId, "Gross", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("        <th [DiscountHead] style='" + prtrow2.HeaderStyle + _prt.HeaderDefaultCellStyle + "'>" + prtrow2.Title + "</th>");
                         }
-                        else if (Strings.StrComp(s2, "Discount", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "Discount", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("        <th [DiscountHead] style='" + prtrow2.HeaderStyle + _prt.HeaderDefaultCellStyle + "'>" + prtrow2.Title + "</th>");
                         }
@@ -691,28 +691,28 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                             {
                                 if (prtrow3.Visible == true)
                                 {
-                                    s5 = prtrow3.Id;
-                                    if (Strings.StrComp(s5, "Sl#", CompareMethod.Binary) == 0)
+                                    fieldId = prtrow3.Id;
+                                    if (Strings.StrComp(fieldId, "Sl#", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + slno.ToString() + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "Description", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "Description", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["Procedure"].ToString().Replace("<", "&lt;").Replace(">", "&gt;") + (Information.IsDBNull(row2["SHORT_CODE"]) ? "" : " (" + row2["SHORT_CODE"] + ")") + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "SchemeDescription", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "SchemeDescription", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + (Information.IsDBNull(row2["SCHEME_DESC"]) ? row2["Procedure"].ToString().Replace("<", "&lt;").Replace(">", "&gt;") : row2["SCHEME_DESC"].ToString().Replace("<", "&lt;").Replace(">", "&gt;")) + (Information.IsDBNull(row2["SHORT_CODE"]) ? "" : " (" + row2["SHORT_CODE"] + ")") + (Information.IsDBNull(row2["SCHEME_CPTCODE"]) ? "" : " ( CPT : " + row2["SCHEME_CPTCODE"] + ")") + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "Qty", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "Qty", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + qty + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "UnitPrice", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "UnitPrice", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Rate"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "Gross", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "Gross", CompareMethod.Binary) == 0)
                                     {
                                         if (Convert.ToDouble(totalDiscount) <= 0)
                                         {
@@ -723,7 +723,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                             dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(grossamount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
                                     }
-                                    else if (Strings.StrComp(s5, "Discount", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "Discount", CompareMethod.Binary) == 0)
                                     {
                                         if (Convert.ToDouble(totalDiscount) <= 0)
                                         {
@@ -734,39 +734,39 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                             dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(discountAmount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
                                     }
-                                    else if (Strings.StrComp(s5, "NetAmount", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "NetAmount", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(netamount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "Tax", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "Tax", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["tax"] + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "Cess", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "Cess", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Totcess"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "TaxAmt", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "TaxAmt", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(customertax, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "TotalAmt", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "TotalAmt", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber((Convert.ToDouble(netamount) + Convert.ToDouble(customertax)), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "CGST%", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "CGST%", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "CGSTAmt", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "SGST%", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                     }
-                                    else if (Strings.StrComp(s5, "SGSTAmt", CompareMethod.Binary) == 0)
+                                    else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                     {
                                         dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
@@ -786,28 +786,28 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                 {
                                     if (prtrw.Visible == true)
                                     {
-                                        s7 = prtrw.Id;
-                                        if (Strings.StrComp(s7, "Sl#", CompareMethod.Binary) == 0)
+                                        fieldId = prtrw.Id;
+                                        if (Strings.StrComp(fieldId, "Sl#", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s7, "Description", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Description", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'><b>" + (Information.IsDBNull(row2["PKC_DESC"]) ? "" : row2["PKC_DESC"].ToString().Replace("<", "&lt;").Replace(">", "&gt;")) + "</b></td>");
                                         }
-                                        else if (Strings.StrComp(s7, "SchemeDescription", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SchemeDescription", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s7, "Qty", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Qty", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s7, "UnitPrice", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "UnitPrice", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s7, "Gross", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Gross", CompareMethod.Binary) == 0)
                                         {
                                             if (Convert.ToDouble(totalDiscount) <= 0)
                                             {
@@ -818,7 +818,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(Operators.AddObject(row2["detlNetamt"], row2["detltotDisAmt"]), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
                                         }
-                                        else if (Strings.StrComp(s7, "Discount", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Discount", CompareMethod.Binary) == 0)
                                         {
                                             if (Convert.ToDouble(totalDiscount) <= 0)
                                             {
@@ -829,39 +829,39 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["detltotDisAmt"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
                                         }
-                                        else if (Strings.StrComp(s7, "NetAmount", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "NetAmount", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["detlNetamt"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s7, "Tax", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Tax", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["tax"] + "</td>");
                                         }
-                                        else if (Strings.StrComp(s7, "Cess", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Cess", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Totcess"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s7, "TaxAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "TaxAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(customertax, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s7, "TotalAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "TotalAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s7, "CGST%", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "CGST%", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s7, "CGSTAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s7, "SGST%", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s7, "SGSTAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
@@ -877,28 +877,28 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                 {
                                     if (prtrw.Visible == true)
                                     {
-                                        s9 = prtrw.Id;
-                                        if (Strings.StrComp(s9, "Sl#", CompareMethod.Binary) == 0)
+                                        fieldId = prtrw.Id;
+                                        if (Strings.StrComp(fieldId, "Sl#", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s9, "Description", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Description", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'><b>Other Procedures</b></td>");
                                         }
-                                        else if (Strings.StrComp(s9, "SchemeDescription", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SchemeDescription", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s9, "Qty", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Qty", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s9, "UnitPrice", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "UnitPrice", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s9, "Gross", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Gross", CompareMethod.Binary) == 0)
                                         {
                                             if (Convert.ToDouble(totalDiscount) <= 0)
                                             {
@@ -909,7 +909,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                             }
                                         }
-                                        else if (Strings.StrComp(s9, "Discount", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Discount", CompareMethod.Binary) == 0)
                                         {
                                             if (Convert.ToDouble(totalDiscount) <= 0)
                                             {
@@ -920,39 +920,39 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                             }
                                         }
-                                        else if (Strings.StrComp(s9, "NetAmount", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "NetAmount", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s9, "Tax", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Tax", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["tax"] + "</td>");
                                         }
-                                        else if (Strings.StrComp(s9, "Cess", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Cess", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Totcess"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s9, "TaxAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "TaxAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(customertax, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s9, "TotalAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "TotalAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                         }
-                                        else if (Strings.StrComp(s9, "CGST%", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "CGST%", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s9, "CGSTAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s9, "SGST%", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s9, "SGSTAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
@@ -965,28 +965,28 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                 {
                                     if (prtrw.Visible == true)
                                     {
-                                        s10 = prtrw.Id;
-                                        if (Strings.StrComp(s10, "Sl#", CompareMethod.Binary) == 0)
+                                        fieldId = prtrw.Id;
+                                        if (Strings.StrComp(fieldId, "Sl#", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + slno.ToString() + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "Description", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Description", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["Procedure"].ToString().Replace("<", "&lt;").Replace(">", "&gt;") + (Information.IsDBNull(row2["SHORT_CODE"]) ? "" : " (" + row2["SHORT_CODE"] + ")") + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "SchemeDescription", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SchemeDescription", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + (Information.IsDBNull(row2["SCHEME_DESC"]) ? row2["Procedure"].ToString().Replace("<", "&lt;").Replace(">", "&gt;") : row2["SCHEME_DESC"].ToString().Replace("<", "&lt;").Replace(">", "&gt;")) + (Information.IsDBNull(row2["SHORT_CODE"]) ? "" : " (" + row2["SHORT_CODE"] + ")") + (Information.IsDBNull(row2["SCHEME_CPTCODE"]) ? "" : " ( CPT : " + row2["SCHEME_CPTCODE"] + ")") + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "Qty", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Qty", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + qty + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "UnitPrice", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "UnitPrice", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Rate"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "Gross", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Gross", CompareMethod.Binary) == 0)
                                         {
                                             if (Convert.ToDouble(totalDiscount) <= 0)
                                             {
@@ -997,7 +997,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(grossamount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
                                         }
-                                        else if (Strings.StrComp(s10, "Discount", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Discount", CompareMethod.Binary) == 0)
                                         {
                                             if (Convert.ToDouble(totalDiscount) <= 0)
                                             {
@@ -1008,39 +1008,39 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(discountAmount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
                                         }
-                                        else if (Strings.StrComp(s10, "NetAmount", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "NetAmount", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(netamount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "Tax", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Tax", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["tax"] + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "Cess", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "Cess", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Totcess"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "TaxAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "TaxAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(customertax, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "TotalAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "TotalAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber((Convert.ToDouble(netamount) + Convert.ToDouble(customertax)), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "CGST%", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "CGST%", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "CGSTAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "SGST%", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                         }
-                                        else if (Strings.StrComp(s10, "SGSTAmt", CompareMethod.Binary) == 0)
+                                        else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                         {
                                             dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
@@ -1060,28 +1060,28 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                     {
                                         if (prtrw.Visible == true)
                                         {
-                                            s11 = prtrw.Id;
-                                            if (Strings.StrComp(s11, "Sl#", CompareMethod.Binary) == 0)
+                                            fieldId = prtrw.Id;
+                                            if (Strings.StrComp(fieldId, "Sl#", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + slno.ToString() + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "Description", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "Description", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "' >" + row2["Procedure"].ToString().Replace("<", "&lt;").Replace(">", "&gt;") + (Information.IsDBNull(row2["SHORT_CODE"]) ? "" : " (" + row2["SHORT_CODE"] + ")") + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "SchemeDescription", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "SchemeDescription", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + (Information.IsDBNull(row2["SCHEME_DESC"]) ? row2["Procedure"].ToString().Replace("<", "&lt;").Replace(">", "&gt;") : row2["SCHEME_DESC"].ToString().Replace("<", "&lt;").Replace(">", "&gt;")) + (Information.IsDBNull(row2["SHORT_CODE"]) ? "" : " (" + row2["SHORT_CODE"] + ")") + (Information.IsDBNull(row2["SCHEME_CPTCODE"]) ? "" : " ( CPT : " + row2["SCHEME_CPTCODE"] + ")") + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "Qty", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "Qty", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + qty + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "UnitPrice", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "UnitPrice", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Rate"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "Gross", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "Gross", CompareMethod.Binary) == 0)
                                             {
                                                 if (Convert.ToDouble(totalDiscount) <= 0)
                                                 {
@@ -1092,7 +1092,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(grossamount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
                                             }
-                                            else if (Strings.StrComp(s11, "Discount", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "Discount", CompareMethod.Binary) == 0)
                                             {
                                                 if (Convert.ToDouble(totalDiscount) <= 0)
                                                 {
@@ -1103,39 +1103,39 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(discountAmount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
                                             }
-                                            else if (Strings.StrComp(s11, "NetAmount", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "NetAmount", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(netamount, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "Tax", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "Tax", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["tax"] + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "Cess", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "Cess", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Totcess"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "TaxAmt", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "TaxAmt", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(customertax, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "TotalAmt", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "TotalAmt", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber((Convert.ToDouble(netamount) + Convert.ToDouble(customertax)), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "CGST%", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "CGST%", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "CGSTAmt", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "SGST%", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                             }
-                                            else if (Strings.StrComp(s11, "SGSTAmt", CompareMethod.Binary) == 0)
+                                            else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                             {
                                                 dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
@@ -1153,28 +1153,28 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                         {
                                             if (prtrw.Visible == true)
                                             {
-                                                s12 = prtrw.Id;
-                                                if (Strings.StrComp(s12, "Sl#", CompareMethod.Binary) == 0)
+                                                fieldId = prtrw.Id;
+                                                if (Strings.StrComp(fieldId, "Sl#", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + slno.ToString() + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "Description", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "Description", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["Procedure"].ToString().Replace("<", "&lt;").Replace(">", "&gt;") + (Information.IsDBNull(row2["SHORT_CODE"]) ? "" : " (" + row2["SHORT_CODE"] + ")") + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "SchemeDescription", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "SchemeDescription", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + (Information.IsDBNull(row2["SCHEME_DESC"]) ? row2["Procedure"].ToString().Replace("<", "&lt;").Replace(">", "&gt;") : row2["SCHEME_DESC"].ToString().Replace("<", "&lt;").Replace(">", "&gt;")) + (Information.IsDBNull(row2["SHORT_CODE"]) ? "" : " (" + row2["SHORT_CODE"] + ")") + (Information.IsDBNull(row2["SCHEME_CPTCODE"]) ? "" : " ( CPT : " + row2["SCHEME_CPTCODE"] + ")") + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "Qty", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "Qty", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + qty + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "UnitPrice", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "UnitPrice", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "Gross", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "Gross", CompareMethod.Binary) == 0)
                                                 {
                                                     if (Convert.ToDouble(totalDiscount) <= 0)
                                                     {
@@ -1185,7 +1185,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                         dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                                     }
                                                 }
-                                                else if (Strings.StrComp(s12, "Discount", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "Discount", CompareMethod.Binary) == 0)
                                                 {
                                                     if (Convert.ToDouble(totalDiscount) <= 0)
                                                     {
@@ -1196,39 +1196,39 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                         dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                                     }
                                                 }
-                                                else if (Strings.StrComp(s12, "NetAmount", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "NetAmount", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'></td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "Tax", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "Tax", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + row2["tax"] + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "Cess", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "Cess", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Totcess"], Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "TaxAmt", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "TaxAmt", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(Conversion.Val(customertax), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "TotalAmt", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "TotalAmt", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber((Convert.ToDouble(netamount) + Conversion.Val(customertax)), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "CGST%", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "CGST%", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "CGSTAmt", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "SGST%", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(row2["Bdn_Taxsplitper"], 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + "</td>");
                                                 }
-                                                else if (Strings.StrComp(s12, "SGSTAmt", CompareMethod.Binary) == 0)
+                                                else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                                 {
                                                     dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
@@ -1251,12 +1251,12 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                 {
                     if (prtfoot.Visible == true)
                     {
-                        s13 = prtfoot.Id;
-                        if (Strings.StrComp(s13, "UnitPrice", CompareMethod.Binary) == 0)
+                        fieldId = prtfoot.Id;
+                        if (Strings.StrComp(fieldId, "UnitPrice", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>Total</td>");
                         }
-                        else if (Strings.StrComp(s13, "Gross", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "Gross", CompareMethod.Binary) == 0)
                         {
                             if (Convert.ToDouble(totalDiscount) <= 0)
                             {
@@ -1267,7 +1267,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                 dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(Conversion.Val(totalGross), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                             }
                         }
-                        else if (Strings.StrComp(s13, "Discount", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "Discount", CompareMethod.Binary) == 0)
                         {
                             if (Convert.ToDouble(totalDiscount) <= 0)
                             {
@@ -1278,27 +1278,27 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                 dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(Conversion.Val(totalDiscount), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                             }
                         }
-                        else if (Strings.StrComp(s13, "NetAmount", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "NetAmount", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(Conversion.Val(totalNetAmt), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                         }
-                        else if (Strings.StrComp(s13, "TaxAmt", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "TaxAmt", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(Conversion.Val(totalTax), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                         }
-                        else if (Strings.StrComp(s13, "Cess", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "Cess", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(Conversion.Val(totalCess), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                         }
-                        else if (Strings.StrComp(s13, "TotalAmt", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "TotalAmt", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(Conversion.Val(totalNetAmt) + Conversion.Val(totalTax), Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                         }
-                        else if (Strings.StrComp(s13, "CGSTAmt", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(cgstotamt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                         }
-                        else if (Strings.StrComp(s13, "SGSTAmt", CompareMethod.Binary) == 0)
+                        else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                         {
                             dethtmloutput.AppendLine("<td style='" + prtfoot.FooterStyle + _prt.FooterDefaultCellStyle + "'>" + Strings.FormatNumber(sgstotamt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                         }
