@@ -57,7 +57,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
             string dedamt, copdedby;
             string totalTax, totalCess, totalNetAmt, totalGross, totalDiscount;
             decimal grossamount, netamount, rowNetAmt, calcDiscount;
-            decimal cgstqantity, sgstqantity;
+            decimal cgstAmt, sgstAmt;
             decimal refundAmt, refundTax, disAmount, cgstDisAmt, sgstDisAmt, refundCess;
             decimal refundedQty, balanceQty, balanceAmt, refundDiscShare;
             decimal dedAmount, amtaftdisc, grossAmt, copayAmount, afterdisc;
@@ -533,8 +533,8 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                     rowNetAmt = Convert.ToDecimal(row2["NetAmt"].ToString());
                     customertax = Convert.ToString(Conversion.Val(row2["taxamt"]));
                     cess = Convert.ToString(Conversion.Val(row2["Bdn_Totcess"]));
-                    cgstqantity = Convert.ToDecimal(Conversion.Val(row2["Bdn_Taxsplit1"]));
-                    sgstqantity = Convert.ToDecimal(Conversion.Val(row2["Bdn_Taxsplit2"]));
+                    cgstAmt = Convert.ToDecimal(Conversion.Val(row2["Bdn_Taxsplit1"]));
+                    sgstAmt = Convert.ToDecimal(Conversion.Val(row2["Bdn_Taxsplit2"]));
                     dedamt = row2["Ded"].ToString();
                     copdedby = row2["Co"].ToString();
 
@@ -667,8 +667,8 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                         netamount = Convert.ToDecimal(Convert.ToDouble(grossamount) - Convert.ToDouble(discountAmount));
                     }
 
-                    cgstotamt = Convert.ToDecimal(Convert.ToDouble(cgstotamt) + Convert.ToDouble(decimal.Subtract(cgstqantity, cgstDisAmt)));
-                    sgstotamt = Convert.ToDecimal(Convert.ToDouble(sgstotamt) + Convert.ToDouble(decimal.Subtract(sgstqantity, sgstDisAmt)));
+                    cgstotamt = Convert.ToDecimal(Convert.ToDouble(cgstotamt) + Convert.ToDouble(decimal.Subtract(cgstAmt, cgstDisAmt)));
+                    sgstotamt = Convert.ToDecimal(Convert.ToDouble(sgstotamt) + Convert.ToDouble(decimal.Subtract(sgstAmt, sgstDisAmt)));
                     totalNetAmt = Convert.ToString(decimal.Add(Convert.ToDecimal(totalNetAmt), netamount));
                     customertax = Strings.FormatNumber(customertax, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault).ToString();
                     cess = Strings.FormatNumber(cess, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault).ToString();
@@ -760,7 +760,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                     }
                                     else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                     {
-                                        dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                        dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
                                     else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                     {
@@ -768,7 +768,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                     }
                                     else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                     {
-                                        dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                        dethtmloutput.AppendLine("<td style='" + prtrow3.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                     }
                                 }
                             }
@@ -855,7 +855,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                         }
                                         else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                         {
-                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
                                         else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                         {
@@ -863,7 +863,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                         }
                                         else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                         {
-                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
                                     }
                                 }
@@ -946,7 +946,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                         }
                                         else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                         {
-                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
                                         else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                         {
@@ -954,7 +954,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                         }
                                         else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                         {
-                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
                                     }
                                 }
@@ -1034,7 +1034,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                         }
                                         else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                         {
-                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
                                         else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                         {
@@ -1042,7 +1042,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                         }
                                         else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                         {
-                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                            dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                         }
                                     }
                                 }
@@ -1129,7 +1129,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                             }
                                             else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                             {
-                                                dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                                dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
                                             else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                             {
@@ -1137,7 +1137,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                             }
                                             else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                             {
-                                                dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                                dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                             }
                                         }
                                     }
@@ -1222,7 +1222,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                 }
                                                 else if (Strings.StrComp(fieldId, "CGSTAmt", CompareMethod.Binary) == 0)
                                                 {
-                                                    dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                                    dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(cgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
                                                 else if (Strings.StrComp(fieldId, "SGST%", CompareMethod.Binary) == 0)
                                                 {
@@ -1230,7 +1230,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                                                 }
                                                 else if (Strings.StrComp(fieldId, "SGSTAmt", CompareMethod.Binary) == 0)
                                                 {
-                                                    dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstqantity, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
+                                                    dethtmloutput.AppendLine("<td style='" + prtrw.ItemStyle + _prt.ItemDefaultCellStyle + "'>" + Strings.FormatNumber(sgstAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.False) + "</td>");
                                                 }
                                             }
                                         }
