@@ -33,7 +33,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
         dethtmloutput = new System.Text.StringBuilder();
         string panCardDetails;
         bool tblhidden = false;
-        StreamReader topaydr;
+        StreamReader templateReader;
         Cylaza.Mediware.CAS.Domain.PrintTable _prt;
         Cylaza.Mediware.CAS.Domain.PrintTableList _prtlist;
         string currency = "";
@@ -65,12 +65,12 @@ public partial class Billing_PrintBill : System.Web.UI.Page
             string gstable;
             string fieldId;
             fri = new FileInfo(fpath + "BillPage.htm");
-            topaydr = fri.OpenText();
+            templateReader = fri.OpenText();
 
 
 
-            htmlTemplate = Server.HtmlDecode(topaydr.ReadToEnd());
-            topaydr.Close();
+            htmlTemplate = Server.HtmlDecode(templateReader.ReadToEnd());
+            templateReader.Close();
             _genFun.HospitalInformation(ref htmlTemplate, "");
             _templateDt = _billBLL.BL_BilledDetails(billslno, "");
 
@@ -340,15 +340,15 @@ public partial class Billing_PrintBill : System.Web.UI.Page
 
                 htmlTemplate = htmlTemplate.Replace("[CardCredit]", cacStr);
 
-                DataTable s = new DataTable();
+                DataTable userMenu = new DataTable();
                 MenuBLL menubll = new MenuBLL();
                 bool reprintFlag = false;
-                s = menubll.GetUserMenuData(Convert.ToString(Session["HoCode"]), Convert.ToString(Session["UserCode"]), Convert.ToString(Session["UserName"]), "BL", "S", "");
-                if (s.Rows.Count > 0)
+                userMenu = menubll.GetUserMenuData(Convert.ToString(Session["HoCode"]), Convert.ToString(Session["UserCode"]), Convert.ToString(Session["UserName"]), "BL", "S", "");
+                if (userMenu.Rows.Count > 0)
                 {
-                    for (int menuIndex = 0; menuIndex <= s.Rows.Count - 1; menuIndex++)
+                    for (int menuIndex = 0; menuIndex <= userMenu.Rows.Count - 1; menuIndex++)
                     {
-                        if (Strings.StrComp(s.Rows[menuIndex]["CMENU_UNIQUEID"].ToString(), "ALLOW_ORIGINAL_BILL_PRINT", CompareMethod.Binary) == 0)
+                        if (Strings.StrComp(userMenu.Rows[menuIndex]["CMENU_UNIQUEID"].ToString(), "ALLOW_ORIGINAL_BILL_PRINT", CompareMethod.Binary) == 0)
                         {
                             reprintFlag = true;
                         }
