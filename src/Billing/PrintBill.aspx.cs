@@ -119,11 +119,11 @@ public partial class Billing_PrintBill : System.Web.UI.Page
 
                         if (uppercaseYes)
                         {
-                            htmlTemplate = htmlTemplate.Replace("[PatientName]", Strings.StrConv((_templateDt.Rows[0]["SAC_ALIAS"].ToString().Replace(".", "") + ". " + _templateDt.Rows[0]["PTC_NAME"]).ToString(), VbStrConv.Uppercase, 0));
+                            htmlTemplate = htmlTemplate.Replace("[PatientName]", Strings.StrConv(_templateDt.Rows[0]["SAC_ALIAS"].ToString().Replace(".", "") + ". " + _templateDt.Rows[0]["PTC_NAME"], VbStrConv.Uppercase, 0));
                         }
                         else
                         {
-                            htmlTemplate = htmlTemplate.Replace("[PatientName]", Strings.StrConv((_templateDt.Rows[0]["SAC_ALIAS"].ToString().Replace(".", "") + ". " + _templateDt.Rows[0]["PTC_NAME"]).ToString(), VbStrConv.ProperCase, 0));
+                            htmlTemplate = htmlTemplate.Replace("[PatientName]", Strings.StrConv(_templateDt.Rows[0]["SAC_ALIAS"].ToString().Replace(".", "") + ". " + _templateDt.Rows[0]["PTC_NAME"], VbStrConv.ProperCase, 0));
 
                         }
                         string pAge = "";
@@ -648,7 +648,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                         }
 
                     }
-                    qty = Strings.FormatNumber(Convert.ToDecimal(qty), 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault).ToString();
+                    qty = Strings.FormatNumber(Convert.ToDecimal(qty), 2, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault);
                     discountAmount = Convert.ToString(Convert.ToDouble(discountAmount) - Convert.ToDouble(disAmount));
                     customertax = Convert.ToString(Convert.ToDouble(customertax) - Convert.ToDouble(refundTax));
                     cess = Convert.ToString(Convert.ToDouble(cess) - Convert.ToDouble(refundCess));
@@ -670,8 +670,8 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                     cgstotamt = Convert.ToDecimal(Convert.ToDouble(cgstotamt) + Convert.ToDouble(decimal.Subtract(cgstAmt, cgstDisAmt)));
                     sgstotamt = Convert.ToDecimal(Convert.ToDouble(sgstotamt) + Convert.ToDouble(decimal.Subtract(sgstAmt, sgstDisAmt)));
                     totalNetAmt = Convert.ToString(decimal.Add(Convert.ToDecimal(totalNetAmt), netamount));
-                    customertax = Strings.FormatNumber(customertax, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault).ToString();
-                    cess = Strings.FormatNumber(cess, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault).ToString();
+                    customertax = Strings.FormatNumber(customertax, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault);
+                    cess = Strings.FormatNumber(cess, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault);
                     totalGross = decimal.Add(Convert.ToDecimal(totalGross), grossamount).ToString();
                     totalDiscount = (Convert.ToDouble(totalDiscount) + Convert.ToDouble(discountAmount)).ToString();
                     totalTax = (Convert.ToDouble(totalTax) + Convert.ToDouble(customertax)).ToString();
@@ -1394,7 +1394,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                 if (decimal.Compare(payableAmt, 0) > 0)
                 {
                     string payableWords = _genFun.NumberToWords(payableAmt, Convert.ToInt32(decimalCount), currency, coinnotation, "");
-                    htmlTemplate = htmlTemplate.Replace("[rupees]", payableWords.ToString() + " ");
+                    htmlTemplate = htmlTemplate.Replace("[rupees]", payableWords + " ");
                 }
                 else
                 {
@@ -1403,7 +1403,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                 if (decimal.Compare(claimAmt, 0) > 0)
                 {
                     string claimWords = _genFun.NumberToWords(claimAmt, Convert.ToInt32(decimalCount), currency, coinnotation, "");
-                    htmlTemplate = htmlTemplate.Replace("[Crupees]", claimWords.ToString() + " ");
+                    htmlTemplate = htmlTemplate.Replace("[Crupees]", claimWords + " ");
                     htmlTemplate = htmlTemplate.Replace("[claimedamount]", Strings.FormatNumber(claimAmt, Convert.ToInt32(decimalCount), TriState.UseDefault, TriState.UseDefault, TriState.UseDefault) + " ");
                 }
                 else
@@ -1469,7 +1469,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                     if (customerGstin.Trim().Length > 0)
                     {
                         htmlTemplate = htmlTemplate.Replace("[lblcusvatregno]", "Customer VAT Registration Number");
-                        htmlTemplate = htmlTemplate.Replace("[cusvatregno]", customerGstin.ToString());
+                        htmlTemplate = htmlTemplate.Replace("[cusvatregno]", customerGstin);
                     }
                     else
                     {
