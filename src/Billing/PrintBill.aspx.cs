@@ -261,7 +261,6 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                     }
                     htmlTemplate = htmlTemplate.Replace("[email]", "");
                 }
-                Cylaza.Mediware.CAS.Domain.BillingBLL billbll = new Cylaza.Mediware.CAS.Domain.BillingBLL();
                 htmlTemplate = htmlTemplate.Replace("[Bill No]", _templateDt.Rows[0]["BM_NO"].ToString());
                 htmlTemplate = htmlTemplate.Replace("[Bill Date]", _templateDt.Rows[0]["Bmd_Datei"].ToString());
                 htmlTemplate = htmlTemplate.Replace("[Bill NoPrefix]", _templateDt.Rows[0]["BMC_billnoprefix"].ToString());
@@ -354,7 +353,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                         }
                     }
                 }
-                int sprintcount = billbll.GetPrintCount(billslno);
+                int sprintcount = _billBLL.GetPrintCount(billslno);
                 if (sprintcount > 1)
                 {
                     if (reprintFlag == false)
@@ -595,8 +594,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                             calcDiscount = 0;
                         }
 
-                        BillingBLL bill = new BillingBLL();
-                        dtdiscdetails = bill.GetRefundedQuantityRequested(billslno, Convert.ToString(row2["ProcedureCode"]), Convert.ToString(row2["Bmc_Cnt"]), Session["HoCode"].ToString());
+                        dtdiscdetails = _billBLL.GetRefundedQuantityRequested(billslno, Convert.ToString(row2["ProcedureCode"]), Convert.ToString(row2["Bmc_Cnt"]), Session["HoCode"].ToString());
                         if (dtdiscdetails.Rows.Count > 0)
                         {
                             refundAmt = Convert.ToDecimal(Interaction.IIf(Information.IsDBNull(dtdiscdetails.Rows[0]["BDN_REFUNDAMT"]), "0", dtdiscdetails.Rows[0]["BDN_REFUNDAMT"]));
@@ -1324,7 +1322,7 @@ public partial class Billing_PrintBill : System.Web.UI.Page
                 if (RefundNewBillPrint)
                 {
                     DataTable refunddt = new DataTable();
-                    refunddt = billbll.GetRefundDetailsofBill(billslno, Session["HoCode"].ToString());
+                    refunddt = _billBLL.GetRefundDetailsofBill(billslno, Session["HoCode"].ToString());
                     if (!Information.IsNothing(refunddt) && refunddt.Rows.Count > 0)
                     {
                         patientRefund = Convert.ToString(refunddt.Rows[0]["PATIENTREFUNDABLEAMT"]);
